@@ -334,6 +334,8 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 					whichTarget = (int) Random.Range( 0.0f, totalTargets );
 				}while( whichTarget == lastTargetId && aliveTargets > 1 );
 				
+				lastTargetId = whichTarget;
+				
 				if ( whichTarget < cities.Length )
 				{
 					target = cities[ whichTarget ];
@@ -1544,8 +1546,27 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 		}
 	}
 	
+	/// <summary>
+	/// Each city and launcher tagged as in danger gets a red tick at the edge of the view, on the
+	/// side towards it from where the camera looks.
+	/// </summary>
 	private void stateGUI_PLAYING_LEVEL( )
 	{
+		GameObject[] warnings = GameObject.FindGameObjectsWithTag( "Warning" );
+		foreach( GameObject warning in warnings )
+		{
+			Vector3 view = Camera.main.WorldToViewportPoint( warning.transform.position );
+			
+			// Behind the camera the projection is mirrored, so the direction is turned round.
+			float dx = ( view.z < 0 ? 0.5f - view.x : view.x - 0.5f );
+			float dy = ( view.z < 0 ? 0.5f - view.y : view.y - 0.5f );
+			float reach = 0.5f / Mathf.Max( Mathf.Abs( dx ), Mathf.Abs( dy ) );
+			string tick = ( Mathf.Abs( dx ) > Mathf.Abs( dy ) ? ( dx > 0 ? ">" : "<" ) : ( dy > 0 ? "^" : "v" ) );
+			
+			Vector2 size = getHUDAlertStyle( ).CalcSize( new GUIContent( tick ) );
+			Rect tickRect = new Rect( ( 0.5f + dx * reach ) * ( guiWidth - size.x ), ( 0.5f - dy * reach ) * ( guiHeight - size.y ), size.x, size.y );
+			GUI.Label( tickRect, tick, getHUDAlertStyle( ) );
+		}
 	}
 	
 	private void stateExit_PLAYING_LEVEL( )
