@@ -160,7 +160,7 @@ public static class Player
             OuyaInput.buttons.Clear();
             OuyaInput.stick = Vector2.zero;
         }
-        return Print();
+        return Application.quit ? "" : Print();
     }
 
     static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);

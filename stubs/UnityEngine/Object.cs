@@ -134,7 +134,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         internal bool started;
 
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         internal Component Clone(GameObject g)

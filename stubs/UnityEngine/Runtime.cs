@@ -160,8 +160,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
     }
 
     public class Font : Object { }
@@ -181,15 +180,9 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1;
         public AudioRolloffMode rolloffMode;
-        public bool isPlaying;
 
-        public void Play()
-        {
-            isPlaying = true;
-            Engine.clips.Add(clip.name);
-        }
-
-        public void Stop() => isPlaying = false;
+        public void Play() => Engine.clips.Add(clip.name);
+        public void Stop() { }
     }
 
     public static class AudioListener
