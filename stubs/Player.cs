@@ -50,6 +50,7 @@ public static class Player
         {
             Prefab(explosion, "Explosion");
         }
+        // Silent clips; music lasts as a track would, so that a wave's music starts once, as GameBrain expects.
         foreach (string clip in ("Sound/AirRaidSiren Sound/Rocket Sound/NearExplosionA Sound/NearExplosionB Sound/Explode1 Sound/Explode2"
             + " Sound/Explode3 Sound/Explode4 Sound/Explode5 Music/DST-DFear Music/DST-BlazeOn Music/DST-BossRide Music/DST-CreepAlong"
             + " Music/DST-DarkFuture Music/DST-Darko(Boss) Music/DST-DarkSeid").Split(' '))
