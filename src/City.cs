@@ -25,7 +25,7 @@ public class City : MonoBehaviour {
         GameBrain.instance.PlayClipAtLocation(GameBrain.instance.getGroundExplosionSound(), transform.position);
 
         // replace with a destroyed city mesh
-        Destroy(GameBrain.instance.findChildGameObject(transform.gameObject, "CityMesh"));
+        DestroyImmediate(GameBrain.instance.findChildGameObject(transform.gameObject, "CityMesh"));
         GameBrain.instance.attachChildGameObject(transform.gameObject, GameBrain.instance.newCityMeshDestroyed());
 
         // Recomputed so that the HUD anchor and hit explosions sit on the ruins.

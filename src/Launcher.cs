@@ -27,7 +27,7 @@ public class Launcher : MonoBehaviour {
         GameBrain.instance.PlayClipAtLocation(GameBrain.instance.getGroundExplosionSound(), transform.position);
 
         // replace with a destroyed launcher mesh
-        Destroy(GameBrain.instance.findChildGameObject(transform.gameObject, "LauncherMesh"));
+        DestroyImmediate(GameBrain.instance.findChildGameObject(transform.gameObject, "LauncherMesh"));
         GameBrain.instance.attachChildGameObject(transform.gameObject, GameBrain.instance.newLauncherMeshDestroyed());
 
         // Recomputed because the replacement mesh has a different height, so the HUD anchor and

@@ -32,6 +32,7 @@ namespace UnityEngine
         // Takes effect at the end of the frame, or after t seconds of game time.
         public static void Destroy(Object o) => Engine.doomed.Add(o);
         public static void Destroy(Object o, float t) => Engine.timed[o] = t;
+        public static void DestroyImmediate(Object o) => ((GameObject)o).Remove();
     }
 
     public class GameObject : Object
