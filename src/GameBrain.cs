@@ -531,7 +531,7 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 	
 	public AudioClip getAirExplosionSound( )
 	{
-		return soundAirExplosions[ (int) Random.Range( 0, soundAirExplosions.Length ) ];
+		return soundAirExplosions[ Random.Range( 0, soundAirExplosions.Length ) ];
 	}
 	
 	public int getAmmoHitLoss( )
@@ -541,7 +541,7 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 	
 	public AudioClip getGroundExplosionSound( )
 	{
-		return soundGroundExplosions[ (int) Random.Range( 0, soundGroundExplosions.Length ) ];
+		return soundGroundExplosions[ Random.Range( 0, soundGroundExplosions.Length ) ];
 	}
 
 	public bool getHalfSecondTimerOn( )
@@ -717,8 +717,8 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 		// screenSize is not re-read afterwards.
 		if ( styleBigYellowLCD == null )
 		{
-			float rw = (float) screenSize.x;
-			float rh = (float) screenSize.y;
+			float rw = screenSize.x;
+			float rh = screenSize.y;
 			
 			float currentAspectRatio = rw / rh;
 			
@@ -731,12 +731,12 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 			// scale is 720/600 = 1.2 and the x offset is (1280 - 960) / 2 = 160.
 			if ( currentAspectRatio < ( guiWidth / guiHeight ) )
 			{
-				targetAspectRatio = (float) rw / guiWidth;
+				targetAspectRatio = rw / guiWidth;
 				pos.y += ( rh - ( guiHeight * targetAspectRatio ) ) * 0.5f;
 			}
 			else
 			{
-				targetAspectRatio = (float) rh / (float) guiHeight;
+				targetAspectRatio = rh / guiHeight;
 				pos.x += ( rw - ( guiWidth * targetAspectRatio ) ) * 0.5f;
 			}
 			
