@@ -283,9 +283,7 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 			target = launchers[ whichTarget ];
 		}
 		
-		Vector3 position = new Vector3( target.transform.position.x, entryPointAltitude, target.transform.position.z );
-		
-		return position;
+		return new Vector3( target.transform.position.x, entryPointAltitude, target.transform.position.z );
 	}
 	
 	/// <summary>
@@ -395,7 +393,7 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 				float cityX = ( Mathf.Sin( angle ) * cityDistance );
 				float cityZ = ( Mathf.Cos( angle ) * cityDistance );
 				
-				GameObject city = newCity( cityX, cityZ, cityPopulation );
+				newCity( cityX, cityZ, cityPopulation );
 			}
 		}
 	}
@@ -622,16 +620,12 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 	
 	public GameObject newCityMeshDestroyed( )
 	{
-		GameObject o = (GameObject) Instantiate( objectCityMeshDestroyed );
-		
-		return o;
+		return (GameObject) Instantiate( objectCityMeshDestroyed );
 	}
 	
 	public GameObject newLauncherMeshDestroyed( )
 	{
-		GameObject o = (GameObject) Instantiate( objectLauncherMeshDestroyed );
-		
-		return o;
+		return (GameObject) Instantiate( objectLauncherMeshDestroyed );
 	}
 	
 	public GameObject newRocket( Vector3 start, Vector3 target, bool willExplode )
