@@ -716,7 +716,7 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 			
 			float currentAspectRatio = rw / rh;
 			
-			float targetAspectRatio = 1.0f;
+			float guiScale = 1.0f;
 			
 			Vector3 pos = Vector3.zero;
 			
@@ -725,18 +725,18 @@ public class GameBrain : MonoBehaviour, OuyaSDK.IMenuButtonUpListener
 			// scale is 720/600 = 1.2 and the x offset is (1280 - 960) / 2 = 160.
 			if ( currentAspectRatio < ( guiWidth / guiHeight ) )
 			{
-				targetAspectRatio = rw / guiWidth;
-				pos.y += ( rh - ( guiHeight * targetAspectRatio ) ) * 0.5f;
+				guiScale = rw / guiWidth;
+				pos.y += ( rh - ( guiHeight * guiScale ) ) * 0.5f;
 			}
 			else
 			{
-				targetAspectRatio = rh / guiHeight;
-				pos.x += ( rw - ( guiWidth * targetAspectRatio ) ) * 0.5f;
+				guiScale = rh / guiHeight;
+				pos.x += ( rw - ( guiWidth * guiScale ) ) * 0.5f;
 			}
 			
 			// Set the GUI matrix prior to GUI drawing.
 			guiMatrix = new Matrix4x4();
-			guiMatrix.SetTRS( pos, Quaternion.identity, Vector3.one * targetAspectRatio );
+			guiMatrix.SetTRS( pos, Quaternion.identity, Vector3.one * guiScale );
 			
 			styleBigYellowLCD = new GUIStyle( "label" );
 			styleBigYellowLCD.alignment = TextAnchor.MiddleCenter;
