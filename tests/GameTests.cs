@@ -7,7 +7,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each job of the game, played through the player's own calls.
+// What the game does, played through the player's own calls.
 public class GameTests
 {
     static string Run(params string[] commands)
@@ -247,7 +247,7 @@ public class GameTests
         Assert.DoesNotContain("red: <", Run("wait 0.1"));
     }
 
-    // The rules the jobs rest on.
+    // The rules that play rests on.
     [Fact]
     public void LaunchersHoldTheWavesMissileCountWhenItExceedsTheirAmmo()
     {
